@@ -1043,7 +1043,8 @@ namespace PicoTerm
 
 		private void copyLineToolStripMenuItem_Click(object sender, System.EventArgs e)
 		{
-
+			// The current line is the one the cursor is on.
+			Clipboard.SetDataObject(Buffer[BufPosPut], true);
 		}
 
 		private void copyAllToolStripMenuItem_Click(object sender, System.EventArgs e)
