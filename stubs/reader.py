@@ -439,14 +439,15 @@ def write_values(folder, values):
 
 def register(path):
     """Enters the port as Windows does for a serial device; returns the folders to remove."""
-    root = registry_root()
-    device = os.path.join("rfidstub", "reader", os.path.basename(path).lower())
+    # Mono keeps the values of a key it has read, so each port gets keys of its own.
+    root, name = registry_root(), "rfidstub-" + os.path.basename(path).lower()
+    device = os.path.join(name, "reader", "0000")
     instance = os.path.join(root, "enum", device)
-    write_values(instance, [("FriendlyName", "RFID reader stand-in (%s)" % path), ("Service", "rfidstub")])
+    write_values(instance, [("FriendlyName", "RFID reader stand-in (%s)" % path), ("Service", name)])
     write_values(os.path.join(instance, "device parameters"), [("PortName", path)])
-    service = os.path.join(root, "services", "rfidstub")
+    service = os.path.join(root, "services", name)
     write_values(os.path.join(service, "enum"), [("0", device.replace(os.sep, "\\"))])
-    return [os.path.join(root, "enum", "rfidstub"), service]
+    return [os.path.join(root, "enum", name), service]
 
 
 def main():
