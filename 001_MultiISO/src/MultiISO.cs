@@ -35,7 +35,8 @@ namespace MultiISO
 		RT_Unknown,
 		RT_mifare,
 		RT_MultiISO,
-		RT_MifareNFC
+		RT_MifareNFC,
+		SMART13_56
 	}
 	public enum ConfigRegister //command set
 	{
@@ -51,7 +52,10 @@ namespace MultiISO
 		CF_NOISY_ENVIRONMENT,
 		CF_RRT_MULTIPLIER,
 		CF_REQA_EXT_ID,
-		CF_TAGINFO
+		CF_TAGINFO,
+		FLAG_IS_DF_IC_TYPE_USED,
+		FLAG_ISO_14443_B_AFI_USED,
+		FLAG_PROTECTION_BYTE_USED
 	}
 	public enum MifareKeyType // command set
 	{
@@ -380,6 +384,8 @@ namespace MultiISO
 				InfoBlock.Module = ReaderType.RT_mifare;
 			else if (InfoArray[0] == "MifareNFC")
 				InfoBlock.Module = ReaderType.RT_MifareNFC;
+			else if (InfoArray[0] == "Smart13.56")
+				InfoBlock.Module = ReaderType.SMART13_56;
 			else
 				InfoBlock.Module = ReaderType.RT_Unknown;
 
@@ -738,6 +744,15 @@ namespace MultiISO
 					break;
 				case ConfigFlag.CF_TAGINFO:
 					this.BufferTX = "of12";
+					break;
+				case ConfigFlag.FLAG_IS_DF_IC_TYPE_USED:
+					this.BufferTX = "of13";
+					break;
+				case ConfigFlag.FLAG_ISO_14443_B_AFI_USED:
+					this.BufferTX = "of14";
+					break;
+				case ConfigFlag.FLAG_PROTECTION_BYTE_USED:
+					this.BufferTX = "of15";
 					break;
 			}
 
