@@ -257,25 +257,25 @@ namespace Smart13_56
                 if (Sectors[SelectedSector].UseTransportKeyAABB)
                 {
                     if (Sectors[SelectedSector].KeyType == MifareKeyType.KEY_A)
-                        return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.TRANSPORT_KEY_A));
+                        return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.MIFARE_CLASSIC_TRANSPORTKEY_AA));
                     else
-                        return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.TRANSPORT_KEY_B));
+                        return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.MIFARE_CLASSIC_TRANSPORTKEY_BB));
                 }
                 else if (Sectors[SelectedSector].UseTransportKeyFF)
-                    return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.TRANSPORT_KEY_FF));
+                    return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.MIFARE_CLASSIC_TRANSPORTKEY_FF));
                 else if (Sectors[SelectedSector].UseEEPROMKey)
                 {
                     if (Sectors[SelectedSector].KeyType == MifareKeyType.KEY_A)
-                        return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.KEY_A, Sectors[SelectedSector].EEPROM_Key_Addr));
+                        return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.MIFARE_CLASSIC_KEYA, Sectors[SelectedSector].EEPROM_Key_Addr));
                     else
-                        return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.KEY_B, Sectors[SelectedSector].EEPROM_Key_Addr));
+                        return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.MIFARE_CLASSIC_KEYB, Sectors[SelectedSector].EEPROM_Key_Addr));
                 }
                 else
                 {
                     if (Sectors[SelectedSector].KeyType == MifareKeyType.KEY_A)
-                        return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.KEY_A, Sectors[SelectedSector].Key));
+                        return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.MIFARE_CLASSIC_KEYA, Sectors[SelectedSector].Key));
                     else
-                        return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.KEY_B, Sectors[SelectedSector].Key));
+                        return (cmd.MifareLogin(SectorAddr, MultiISO.MifareKeyType.MIFARE_CLASSIC_KEYB, Sectors[SelectedSector].Key));
                 }
             }
 
@@ -312,7 +312,7 @@ namespace Smart13_56
                     // Tag type and flags are set before every Select so it runs under Mifare
                     // settings even after another handler switched the reader to a different tag
                     // type.
-                    cmd.SetTagType(TagType.TAG_TYPE_MIFARE);
+                    cmd.SetTagType(TagType.TT_ISO14443A);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_IS_DF_IC_TYPE_USED, false);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_ISO_14443_B_AFI_USED, false);
                     if (Mod.FirmwareVersionMajor >= 1 && Mod.FirmwareVersionMinor >= 6)
@@ -342,7 +342,7 @@ namespace Smart13_56
             {
                 if (Mod.Module == ReaderType.SMART13_56)
                 {
-                    cmd.SetTagType(TagType.TAG_TYPE_MIFARE);
+                    cmd.SetTagType(TagType.TT_ISO14443A);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_IS_DF_IC_TYPE_USED, false);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_ISO_14443_B_AFI_USED, false);
                     if (Mod.FirmwareVersionMajor >= 1 && Mod.FirmwareVersionMinor >= 6)
@@ -411,7 +411,7 @@ namespace Smart13_56
                 BlockCnt = 0;
                 if (Mod.Module == ReaderType.SMART13_56)
                 {
-                    cmd.SetTagType(TagType.TAG_TYPE_ISO15693);
+                    cmd.SetTagType(TagType.TT_ISO15693);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_IS_DF_IC_TYPE_USED, false);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_ISO_14443_B_AFI_USED, false);
                     if (Mod.FirmwareVersionMajor >= 1 && Mod.FirmwareVersionMinor >= 6)
@@ -513,7 +513,7 @@ namespace Smart13_56
                 BlockCnt = 0;
                 if (Mod.Module == ReaderType.SMART13_56)
                 {
-                    cmd.SetTagType(TagType.TAG_TYPE_TI_HOST);
+                    cmd.SetTagType(TagType.TT_SRX);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_IS_DF_IC_TYPE_USED, false);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_ISO_14443_B_AFI_USED, false);
                     if (Mod.FirmwareVersionMajor >= 1 && Mod.FirmwareVersionMinor >= 6)
@@ -587,6 +587,92 @@ namespace Smart13_56
                 else
                     return ("SRX Tag");
             }
+        }
+        #endregion
+
+        #region
+        // reader connection
+        private CommandSet cmd;
+        private ReaderModule mod;
+        private Log myLog;
+        private MifareClassic mifare1k;
+        private SearchAndSelectTXP SASHandlerMifare1k;
+
+        public Form1()
+        {
+            InitializeComponent();
+            cbPort.Items.AddRange(SerialPort.GetPortNames());
+            cbBaudrate.Text = "9600";
+            myLog = new Log(lbLog, 500);
+
+            // the 1k tree: 16 sectors of 4 blocks, as tvHandlerMifare1k expects
+            tvMifare1k.Nodes.Add("Mifare 1k");
+            for (int i = 0; i < 16; i++)
+            {
+                tvMifare1k.Nodes[0].Nodes.Add("Sector " + i.ToString());
+                for (int j = 0; j < 4; j++)
+                    tvMifare1k.Nodes[0].Nodes[i].Nodes.Add("Block " + j.ToString());
+            }
+            tvMifare1k.Nodes[0].Expand();
+
+            // a found card enables the tree and its key handling
+            SASHandlerMifare1k = new SearchAndSelectTXP(Mifare1kSearchButton, tbMifare1kUID, 2);
+            SASHandlerMifare1k.AddControl(tvMifare1k);
+            SASHandlerMifare1k.AddControl(groupBox9);
+            Disconnect();
+        }
+
+        private void btConnect_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                cmd = new CommandSet(cbPort.Text, Convert.ToInt32(cbBaudrate.Text), lbLog, 500);
+                cmd.Connect();
+                mod = cmd.GetFirmwareVersion();
+                lbModule.Text = mod.Module.ToString() + " " + mod.FirmwareVersionMajor.ToString() + "." + mod.FirmwareVersionMinor.ToString();
+                mifare1k = new MifareClassic(cmd, TXP.TXPType_t.TXP_mifare_1k);
+                btConnect.Enabled = false;
+                btDisconnect.Enabled = true;
+                Mifare1kSearchButton.Enabled = true;
+            }
+            catch (Exception ex)
+            {
+                myLog.AddLine(ex.Message);
+                Disconnect();
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        private void btDisconnect_Click(object sender, EventArgs e)
+        {
+            Disconnect();
+        }
+
+        /// <summary>
+        /// Closes the port and resets the card controls.
+        /// </summary>
+        private void Disconnect()
+        {
+            if (cmd != null)
+                cmd.Disconnect();
+            lbModule.Text = "Not connected";
+            btConnect.Enabled = true;
+            btDisconnect.Enabled = false;
+            Mifare1kSearchButton.Enabled = false;
+            SASHandlerMifare1k.ResetControls();
+            tbMifare1k_RawData.Text = "";
+            groupBox13.Text = "Selected Block";
+            groupBox13.Enabled = false;
+        }
+
+        private string ByteArrToHexStr(byte[] Barr)
+        {
+            return mifare1k.ByteArrToHexStr(Barr);
+        }
+
+        private byte[] HexStrToByteArr(string HexStr)
+        {
+            return mifare1k.HexStrToByteArr(HexStr);
         }
         #endregion
 
