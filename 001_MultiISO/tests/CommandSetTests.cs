@@ -58,6 +58,7 @@ public class CommandSetTests : IDisposable
     [InlineData("MultiISO", ReaderType.RT_MultiISO)]
     [InlineData("Mifare", ReaderType.RT_mifare)]
     [InlineData("MifareNFC", ReaderType.RT_MifareNFC)]
+    [InlineData("Smart13.56", ReaderType.SMART13_56)]
     [InlineData("Other", ReaderType.RT_Unknown)]
     public void FirmwareVersionNamesTheModule(string word, ReaderType type)
     {

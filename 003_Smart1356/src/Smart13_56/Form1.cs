@@ -619,6 +619,7 @@ namespace Smart13_56
             SASHandlerMifare1k = new SearchAndSelectTXP(Mifare1kSearchButton, tbMifare1kUID, 2);
             SASHandlerMifare1k.AddControl(tvMifare1k);
             SASHandlerMifare1k.AddControl(groupBox9);
+            InitTagTabs();
             Disconnect();
         }
 
@@ -631,6 +632,11 @@ namespace Smart13_56
                 mod = cmd.GetFirmwareVersion();
                 lbModule.Text = mod.Module.ToString() + " " + mod.FirmwareVersionMajor.ToString() + "." + mod.FirmwareVersionMinor.ToString();
                 mifare1k = new MifareClassic(cmd, TXP.TXPType_t.TXP_mifare_1k);
+                mifareUL = new MifareUltraLight(cmd);
+                iso15693 = new ISO15693(cmd);
+                srx = new SRX(cmd);
+                foreach (TabPage tab in TagTabs)
+                    tab.Enabled = true;
                 btConnect.Enabled = false;
                 btDisconnect.Enabled = true;
                 Mifare1kSearchButton.Enabled = true;
@@ -663,6 +669,16 @@ namespace Smart13_56
             tbMifare1k_RawData.Text = "";
             groupBox13.Text = "Selected Block";
             groupBox13.Enabled = false;
+            foreach (TabPage tab in TagTabs)
+                tab.Enabled = false;
+            SASHandlerUltraLight.ResetControls();
+            SASHandlerISO15693.ResetControls();
+            SASHandlerSRX.ResetControls();
+            tbUltraLightData.Text = "";
+            tbISO15693Data.Text = "";
+            tbSRXData.Text = "";
+            lbISO15693Type.Text = "";
+            lbSRXType.Text = "";
         }
 
         private string ByteArrToHexStr(byte[] Barr)
@@ -673,6 +689,261 @@ namespace Smart13_56
         private byte[] HexStrToByteArr(string HexStr)
         {
             return mifare1k.HexStrToByteArr(HexStr);
+        }
+        #endregion
+
+        #region
+        // Mifare Ultralight, ISO 15693 and SRX forms components
+        private MifareUltraLight mifareUL;
+        private ISO15693 iso15693;
+        private SRX srx;
+        private TabPage[] TagTabs = new TabPage[3];
+        private TextBox tbUltraLightUID, tbISO15693UID, tbSRXUID;
+        private Label lbISO15693Type, lbSRXType;
+        private MyListBox lbUltraLightPages;
+        private MyComboBox cbISO15693Block, cbSRXBlock;
+        private MyHexBox tbUltraLightData, tbISO15693Data, tbSRXData;
+        private SearchAndSelectTXP SASHandlerUltraLight, SASHandlerISO15693, SASHandlerSRX;
+
+        private void InitTagTabs()
+        {
+            lbUltraLightPages = new MyListBox(8, 64, 120, 212, 2, "Pages");
+            for (int i = 0; i < 16; i++)
+                lbUltraLightPages.Items.Add("Page " + i.ToString());
+            lbUltraLightPages.SelectedIndexChanged += new EventHandler(UltraLightPages_SelectedIndexChanged);
+            tbUltraLightData = new MyHexBox(224, 64, 8, 0, 3, "Page data");
+            TagTabs[0] = AddTagTab("Mifare Ultralight", lbUltraLightPages, tbUltraLightData, null,
+                new EventHandler(UltraLightSearchButton_Click), new EventHandler(UltraLightWriteButton_Click), out tbUltraLightUID, out SASHandlerUltraLight);
+
+            cbISO15693Block = new MyComboBox(88, 64, 4, 2, "Block");
+            cbISO15693Block.SelectedIndexChanged += new EventHandler(ISO15693Block_SelectedIndexChanged);
+            tbISO15693Data = new MyHexBox(88, 96, 8, 0, 3, "Data");
+            lbISO15693Type = new Label();
+            TagTabs[1] = AddTagTab("ISO 15693", cbISO15693Block, tbISO15693Data, lbISO15693Type,
+                new EventHandler(ISO15693SearchButton_Click), new EventHandler(ISO15693WriteButton_Click), out tbISO15693UID, out SASHandlerISO15693);
+
+            cbSRXBlock = new MyComboBox(88, 64, 4, 2, "Block");
+            cbSRXBlock.SelectedIndexChanged += new EventHandler(SRXBlock_SelectedIndexChanged);
+            tbSRXData = new MyHexBox(88, 96, 8, 0, 3, "Data");
+            lbSRXType = new Label();
+            TagTabs[2] = AddTagTab("SRX", cbSRXBlock, tbSRXData, lbSRXType,
+                new EventHandler(SRXSearchButton_Click), new EventHandler(SRXWriteButton_Click), out tbSRXUID, out SASHandlerSRX);
+        }
+
+        /// <summary>
+        /// One tag tab: Search with the UID box (and the tag type label), the page or block
+        /// chooser, the data box and its Write button, which a found tag enables.
+        /// </summary>
+        private TabPage AddTagTab(string Caption, Control Chooser, MyHexBox DataBox, Label TypeLabel,
+            EventHandler Search, EventHandler Write, out TextBox UIDBox, out SearchAndSelectTXP SAS)
+        {
+            TabPage tab = new TabPage(Caption);
+            Button SearchButton = new Button();
+            SearchButton.Text = "Search";
+            SearchButton.Location = new Point(8, 8);
+            SearchButton.Click += Search;
+            Label UIDLabel = new Label();
+            UIDLabel.Text = "UID";
+            UIDLabel.AutoSize = true;
+            UIDLabel.Location = new Point(96, 12);
+            UIDBox = new TextBox();
+            UIDBox.ReadOnly = true;
+            UIDBox.Location = new Point(128, 9);
+            UIDBox.Size = new Size(160, 20);
+            Button WriteButton = new Button();
+            WriteButton.Text = "Write";
+            WriteButton.Location = new Point(DataBox.Right + 8, DataBox.Top - 1);
+            WriteButton.Click += Write;
+            tab.Controls.AddRange(new Control[] { SearchButton, UIDLabel, UIDBox, Chooser, DataBox, WriteButton });
+            if (TypeLabel != null)
+            {
+                TypeLabel.AutoSize = true;
+                TypeLabel.Location = new Point(304, 12);
+                tab.Controls.Add(TypeLabel);
+            }
+            tabControl1.TabPages.Add(tab);
+
+            SAS = new SearchAndSelectTXP(SearchButton, UIDBox, 3);
+            SAS.AddControl(Chooser);
+            SAS.AddControl(DataBox);
+            SAS.AddControl(WriteButton);
+            return tab;
+        }
+
+        /// <summary>
+        /// Reads the chosen page or block into the data box: the first four bytes, which are the
+        /// chosen page of an Ultralight's four.
+        /// </summary>
+        private void ReadTagData(TXP Handler, TextBox DataBox, string What)
+        {
+            byte[] Data = Handler.ReadData();
+            if (Data != null)
+                DataBox.Text = Handler.ByteArrToHexStr(Data).Substring(0, 8);
+            else
+            {
+                DataBox.Text = "";
+                MessageBox.Show("Error reading " + What + "!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        /// <summary>
+        /// Offers the found tag's blocks and shows its type; no tag offers none.
+        /// </summary>
+        private void ShowBlocks(ComboBox Blocks, TextBox UIDBox, Label TypeLabel, string Type, int BlockCnt)
+        {
+            Blocks.Items.Clear();
+            Blocks.Text = "";
+            TypeLabel.Text = "";
+            if (UIDBox.Text == "")
+                return;
+            TypeLabel.Text = Type + ", " + BlockCnt.ToString() + " blocks";
+            for (int i = 0; i < BlockCnt; i++)
+                Blocks.Items.Add(i.ToString());
+        }
+
+        private void UltraLightSearchButton_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                mifareUL.SearchButtonHandler(tbUltraLightUID, SASHandlerUltraLight, mod);
+                lbUltraLightPages.SelectedIndex = -1;
+                tbUltraLightData.Text = "";
+            }
+            catch (ApplicationException ex)
+            {
+                myLog.AddLine(ex.Message);
+                Disconnect();
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        private void UltraLightPages_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (lbUltraLightPages.SelectedIndex < 0)
+                return;
+            try
+            {
+                mifareUL.SelectedPage = lbUltraLightPages.SelectedIndex;
+                ReadTagData(mifareUL, tbUltraLightData, "page");
+            }
+            catch (ApplicationException ex)
+            {
+                myLog.AddLine(ex.Message);
+                Disconnect();
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        private void UltraLightWriteButton_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                mifareUL.WriteDataButtonHandler(tbUltraLightData, SASHandlerUltraLight);
+            }
+            catch (ApplicationException ex)
+            {
+                myLog.AddLine(ex.Message);
+                Disconnect();
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        private void ISO15693SearchButton_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                iso15693.SearchButtonHandler(tbISO15693UID, SASHandlerISO15693, mod);
+                ShowBlocks(cbISO15693Block, tbISO15693UID, lbISO15693Type, iso15693.GetTXPTypeString(), iso15693.BlockCnt);
+                tbISO15693Data.Text = "";
+            }
+            catch (ApplicationException ex)
+            {
+                myLog.AddLine(ex.Message);
+                Disconnect();
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        private void ISO15693Block_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (cbISO15693Block.SelectedIndex < 0)
+                return;
+            try
+            {
+                iso15693.SelectedPage = cbISO15693Block.SelectedIndex;
+                ReadTagData(iso15693, tbISO15693Data, "block");
+            }
+            catch (ApplicationException ex)
+            {
+                myLog.AddLine(ex.Message);
+                Disconnect();
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        private void ISO15693WriteButton_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!iso15693.WriteData(iso15693.HexStrToByteArr(tbISO15693Data.Text)))
+                    MessageBox.Show("Error writing block!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                ReadTagData(iso15693, tbISO15693Data, "block");
+            }
+            catch (ApplicationException ex)
+            {
+                myLog.AddLine(ex.Message);
+                Disconnect();
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        private void SRXSearchButton_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                srx.SearchButtonHandler(tbSRXUID, SASHandlerSRX, mod);
+                ShowBlocks(cbSRXBlock, tbSRXUID, lbSRXType, srx.GetTXPTypeString(), srx.BlockCnt);
+                tbSRXData.Text = "";
+            }
+            catch (ApplicationException ex)
+            {
+                myLog.AddLine(ex.Message);
+                Disconnect();
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        private void SRXBlock_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (cbSRXBlock.SelectedIndex < 0)
+                return;
+            try
+            {
+                srx.SelectedBlock = cbSRXBlock.SelectedIndex;
+                ReadTagData(srx, tbSRXData, "block");
+            }
+            catch (ApplicationException ex)
+            {
+                myLog.AddLine(ex.Message);
+                Disconnect();
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        private void SRXWriteButton_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!srx.WriteData(srx.HexStrToByteArr(tbSRXData.Text)))
+                    MessageBox.Show("Error writing block!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                ReadTagData(srx, tbSRXData, "block");
+            }
+            catch (ApplicationException ex)
+            {
+                myLog.AddLine(ex.Message);
+                Disconnect();
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
         #endregion
 
@@ -978,6 +1249,14 @@ namespace Smart13_56
             lbl.Text = Caption;
             lbl.Location = new Point(X - 70, Y + 4);
             base.Controls.Add(lbl);
+        }
+
+        protected override void OnParentChanged(EventArgs e)
+        {
+            base.OnParentChanged(e);
+            // The caption is placed beside the box, so it belongs to the box's parent.
+            if ((lbl != null) && (Parent != null))
+                Parent.Controls.Add(lbl);
         }
 
         private void Init(int X, int Y, int MaxLength, int TabIndex)

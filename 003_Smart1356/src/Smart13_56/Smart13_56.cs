@@ -28,6 +28,18 @@ namespace Smart13_56
 
         #endregion
 
+        #region Overriden Methods
+
+        protected override void OnParentChanged(EventArgs e)
+        {
+            base.OnParentChanged(e);
+            // The caption is placed beside the box, so it belongs to the box's parent.
+            if ((lbl != null) && (Parent != null))
+                Parent.Controls.Add(lbl);
+        }
+
+        #endregion
+
         #region Private methods
 
         private void Init(int X, int Y, int Width, int Height, int TabIndex)
@@ -98,6 +110,14 @@ namespace Smart13_56
         #endregion
 
         #region Overriden Methods
+
+        protected override void OnParentChanged(EventArgs e)
+        {
+            base.OnParentChanged(e);
+            // The caption is placed beside the box, so it belongs to the box's parent.
+            if ((lbl != null) && (Parent != null))
+                Parent.Controls.Add(lbl);
+        }
 
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
