@@ -1,14 +1,16 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using MultiISO;
 using Smart13_56;
 using Xunit;
 
-public class Mifare1kTests : IDisposable
+/// <summary>
+/// A Form1 as the program starts it, connected to a stand-in, with its private parts at hand.
+/// </summary>
+public abstract class Form1Test : IDisposable
 {
-    private readonly Form1 form = new Form1();
-    private StandIn reader;
+    protected readonly Form1 form = new Form1();
+    protected StandIn reader;
 
     public void Dispose()
     {
@@ -18,30 +20,43 @@ public class Mifare1kTests : IDisposable
             reader.Dispose();
     }
 
-    private T C<T>(string name)
+    protected T C<T>(string name)
     {
         return form.Get<T>(name);
     }
 
-    private void Click(string handler)
+    protected void Click(string handler)
     {
         form.Call(handler, null, EventArgs.Empty);
     }
 
-    private void Connect(string args)
+    protected void Connect(string args)
     {
         reader = new StandIn("--module Smart13.56 " + args);
         C<ComboBox>("cbPort").Text = reader.Port;
         Click("btConnect_Click");
     }
 
-    private void Reconnect(string args)
+    protected void Reconnect(string args)
     {
         Click("btDisconnect_Click");
         reader.Dispose();
         Connect(args);
     }
 
+    protected string[] Log()
+    {
+        return C<ListBox>("lbLog").Items.Cast<string>().Select(s => s.Substring(s.IndexOf(' ') + 1)).ToArray();
+    }
+
+    protected string Text(string name)
+    {
+        return C<Control>(name).Text;
+    }
+}
+
+public class Mifare1kTests : Form1Test
+{
     private void Pick(int sector, int block = -1)
     {
         TreeView tv = C<TreeView>("tvMifare1k");
@@ -52,16 +67,6 @@ public class Mifare1kTests : IDisposable
             node = node.Nodes[block];
         }
         form.Call("tvMifare1k_NodeMouseClick", tv, new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 1, 0, 0));
-    }
-
-    private string[] Log()
-    {
-        return C<ListBox>("lbLog").Items.Cast<string>().Select(s => s.Substring(s.IndexOf(' ') + 1)).ToArray();
-    }
-
-    private string Text(string name)
-    {
-        return C<Control>(name).Text;
     }
 
     [Fact]

@@ -18,6 +18,8 @@ public class RuleTests : IDisposable
 
     private CommandSet Reader(string args)
     {
+        if (reader != null)
+            reader.Dispose();
         reader = new StandIn(args);
         CommandSet cmd = new CommandSet(reader.Port, 9600, log, 0);
         cmd.Connect();
@@ -164,5 +166,57 @@ public class RuleTests : IDisposable
         slot.Text = "7A";
         slot.Call("OnLeave", EventArgs.Empty);
         Assert.Equal("1F", slot.Text);
+    }
+
+    [Fact]
+    public void Iso15693TypeFromUidBytesOneAndTwo()
+    {
+        string[,] cases = {
+            { "E004020000000001", "ICode SL2-S Tag", "40" }, { "E007000000000001", "TagIT HFI Plus Inlay", "64" },
+            { "E007800000000001", "TagIT HFI Plus Chip", "64" }, { "E007C00000000001", "TagIT HFI Standard Tag", "8" },
+            { "E007C20000000001", "TagIT HFI Pro Tag", "8" }, { "E005010000000001", "ISO 15693 Tag", "0" } };
+        for (int i = 0; i < cases.GetLength(0); i++)
+        {
+            Form1.ISO15693 tag = new Form1.ISO15693(Reader("--card iso15693:" + cases[i, 0]));
+            Assert.NotNull(tag.SelectTXP(new ReaderModule()));
+            Assert.Equal(cases[i, 1], tag.GetTXPTypeString());
+            Assert.Equal(cases[i, 2], tag.BlockCnt.ToString());
+        }
+    }
+
+    [Fact]
+    public void SrxTypeFromTheChipByteShiftedRightByTwo()
+    {
+        string[,] cases = {
+            { "D002330000000001", "SRT512 Tag", "16" }, { "D0021B0000000001", "SRI512 Tag", "16" },
+            { "D0023C0000000001", "SRI2K Tag", "64" }, { "D0021F0000000001", "SRI4K Tag", "128" },
+            { "D0020C0000000001", "SRIX4K Tag", "128" }, { "D1021B0000000001", "SRX Tag", "0" } };
+        for (int i = 0; i < cases.GetLength(0); i++)
+        {
+            Form1.SRX tag = new Form1.SRX(Reader("--card srx:" + cases[i, 0]));
+            Assert.NotNull(tag.SelectTXP(new ReaderModule()));
+            Assert.Equal(cases[i, 1], tag.GetTXPTypeString());
+            Assert.Equal(cases[i, 2], tag.BlockCnt.ToString());
+        }
+    }
+
+    [Fact]
+    public void BlockReadsOfOtherThanFourBytesFail()
+    {
+        CommandSet cmd = Reader("--card ultralight");
+        cmd.Select();
+        Form1.ISO15693 iso = new Form1.ISO15693(cmd);
+        Form1.SRX srx = new Form1.SRX(cmd);
+        Assert.Null(iso.ReadData());
+        Assert.Null(srx.ReadData());
+        Assert.Equal(16, new Form1.MifareUltraLight(cmd).ReadData().Length);
+
+        cmd = Reader("--card iso15693");
+        cmd.Select();
+        iso = new Form1.ISO15693(cmd);
+        iso.SelectedPage = 27;
+        Assert.Equal(4, iso.ReadData().Length);
+        iso.SelectedPage = 28;
+        Assert.Null(iso.ReadData());
     }
 }

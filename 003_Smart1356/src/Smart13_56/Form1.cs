@@ -776,13 +776,42 @@ namespace Smart13_56
         /// </summary>
         private void ReadTagData(TXP Handler, TextBox DataBox, string What)
         {
-            byte[] Data = Handler.ReadData();
-            if (Data != null)
-                DataBox.Text = Handler.ByteArrToHexStr(Data).Substring(0, 8);
-            else
+            try
             {
-                DataBox.Text = "";
-                MessageBox.Show("Error reading " + What + "!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                byte[] Data = Handler.ReadData();
+                if (Data != null)
+                    DataBox.Text = Handler.ByteArrToHexStr(Data).Substring(0, 8);
+                else
+                {
+                    DataBox.Text = "";
+                    MessageBox.Show("Error reading " + What + "!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+            }
+            catch (ApplicationException ex)
+            {
+                myLog.AddLine(ex.Message);
+                Disconnect();
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        /// <summary>
+        /// Writes the data box's four bytes to the chosen block of an ISO 15693 or SRX tag, then
+        /// reads the block again.
+        /// </summary>
+        private void WriteTagData(TXP Handler, TextBox DataBox)
+        {
+            try
+            {
+                if (!Handler.WriteData(Handler.HexStrToByteArr(DataBox.Text)))
+                    MessageBox.Show("Error writing block!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                ReadTagData(Handler, DataBox, "block");
+            }
+            catch (ApplicationException ex)
+            {
+                myLog.AddLine(ex.Message);
+                Disconnect();
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -821,17 +850,8 @@ namespace Smart13_56
         {
             if (lbUltraLightPages.SelectedIndex < 0)
                 return;
-            try
-            {
-                mifareUL.SelectedPage = lbUltraLightPages.SelectedIndex;
-                ReadTagData(mifareUL, tbUltraLightData, "page");
-            }
-            catch (ApplicationException ex)
-            {
-                myLog.AddLine(ex.Message);
-                Disconnect();
-                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
+            mifareUL.SelectedPage = lbUltraLightPages.SelectedIndex;
+            ReadTagData(mifareUL, tbUltraLightData, "page");
         }
 
         private void UltraLightWriteButton_Click(object sender, EventArgs e)
@@ -868,33 +888,13 @@ namespace Smart13_56
         {
             if (cbISO15693Block.SelectedIndex < 0)
                 return;
-            try
-            {
-                iso15693.SelectedPage = cbISO15693Block.SelectedIndex;
-                ReadTagData(iso15693, tbISO15693Data, "block");
-            }
-            catch (ApplicationException ex)
-            {
-                myLog.AddLine(ex.Message);
-                Disconnect();
-                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
+            iso15693.SelectedPage = cbISO15693Block.SelectedIndex;
+            ReadTagData(iso15693, tbISO15693Data, "block");
         }
 
         private void ISO15693WriteButton_Click(object sender, EventArgs e)
         {
-            try
-            {
-                if (!iso15693.WriteData(iso15693.HexStrToByteArr(tbISO15693Data.Text)))
-                    MessageBox.Show("Error writing block!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                ReadTagData(iso15693, tbISO15693Data, "block");
-            }
-            catch (ApplicationException ex)
-            {
-                myLog.AddLine(ex.Message);
-                Disconnect();
-                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
+            WriteTagData(iso15693, tbISO15693Data);
         }
 
         private void SRXSearchButton_Click(object sender, EventArgs e)
@@ -917,33 +917,13 @@ namespace Smart13_56
         {
             if (cbSRXBlock.SelectedIndex < 0)
                 return;
-            try
-            {
-                srx.SelectedBlock = cbSRXBlock.SelectedIndex;
-                ReadTagData(srx, tbSRXData, "block");
-            }
-            catch (ApplicationException ex)
-            {
-                myLog.AddLine(ex.Message);
-                Disconnect();
-                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
+            srx.SelectedBlock = cbSRXBlock.SelectedIndex;
+            ReadTagData(srx, tbSRXData, "block");
         }
 
         private void SRXWriteButton_Click(object sender, EventArgs e)
         {
-            try
-            {
-                if (!srx.WriteData(srx.HexStrToByteArr(tbSRXData.Text)))
-                    MessageBox.Show("Error writing block!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                ReadTagData(srx, tbSRXData, "block");
-            }
-            catch (ApplicationException ex)
-            {
-                myLog.AddLine(ex.Message);
-                Disconnect();
-                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
+            WriteTagData(srx, tbSRXData);
         }
         #endregion
 
