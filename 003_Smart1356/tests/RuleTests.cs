@@ -145,9 +145,12 @@ public class RuleTests : IDisposable
         MyHexBox box = new MyHexBox(0, 0, 4, 0, 0);
         Assert.Equal("0000", box.Text);
         Assert.Equal(42, box.Width);
-        box.Text = "1f";
-        box.Call("OnLeave", EventArgs.Empty);
-        Assert.Equal("001F", box.Text);
+        foreach (string text in new[] { "1f", "1 f" })
+        {
+            box.Text = text;
+            box.Call("OnLeave", EventArgs.Empty);
+            Assert.Equal("001F", box.Text);
+        }
 
         KeyPressEventArgs key = new KeyPressEventArgs('g');
         box.Call("OnKeyPress", key);
@@ -163,9 +166,12 @@ public class RuleTests : IDisposable
         Assert.Equal("AB0C", odd.Text);
 
         MyHexBox slot = new MyHexBox(0, 0, 2, 0x1F, 0);
-        slot.Text = "7A";
-        slot.Call("OnLeave", EventArgs.Empty);
-        Assert.Equal("1F", slot.Text);
+        foreach (string text in new[] { "7A", "100" })
+        {
+            slot.Text = text;
+            slot.Call("OnLeave", EventArgs.Empty);
+            Assert.Equal("1F", slot.Text);
+        }
     }
 
     [Fact]

@@ -14,6 +14,7 @@ public class TagTabTests : Form1Test
         Click("UltraLightSearchButton_Click");
         Assert.Equal("04A1B2C3D4E5F6", Text("tbUltraLightUID"));
         ListBox pages = C<ListBox>("lbUltraLightPages");
+        Assert.Contains(pages.Parent.Controls.OfType<Label>(), l => l.Text == "Pages" && l.Left == pages.Left && l.Top == pages.Top - 16);
         Assert.Equal(16, pages.Items.Count);
         Assert.True(pages.Enabled);
 

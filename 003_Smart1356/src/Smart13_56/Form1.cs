@@ -315,7 +315,7 @@ namespace Smart13_56
                     cmd.SetTagType(TagType.TT_ISO14443A);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_IS_DF_IC_TYPE_USED, false);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_ISO_14443_B_AFI_USED, false);
-                    if (Mod.FirmwareVersionMajor >= 1 && Mod.FirmwareVersionMinor >= 6)
+                    if (Mod.FirmwareVersionMajor > 1 || (Mod.FirmwareVersionMajor == 1 && Mod.FirmwareVersionMinor >= 6))
                         cmd.SetConfigurationFlag(ConfigFlag.FLAG_PROTECTION_BYTE_USED, false);
                 }
 
@@ -345,7 +345,7 @@ namespace Smart13_56
                     cmd.SetTagType(TagType.TT_ISO14443A);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_IS_DF_IC_TYPE_USED, false);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_ISO_14443_B_AFI_USED, false);
-                    if (Mod.FirmwareVersionMajor >= 1 && Mod.FirmwareVersionMinor >= 6)
+                    if (Mod.FirmwareVersionMajor > 1 || (Mod.FirmwareVersionMajor == 1 && Mod.FirmwareVersionMinor >= 6))
                         cmd.SetConfigurationFlag(ConfigFlag.FLAG_PROTECTION_BYTE_USED, false);
                 }
 
@@ -414,7 +414,7 @@ namespace Smart13_56
                     cmd.SetTagType(TagType.TT_ISO15693);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_IS_DF_IC_TYPE_USED, false);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_ISO_14443_B_AFI_USED, false);
-                    if (Mod.FirmwareVersionMajor >= 1 && Mod.FirmwareVersionMinor >= 6)
+                    if (Mod.FirmwareVersionMajor > 1 || (Mod.FirmwareVersionMajor == 1 && Mod.FirmwareVersionMinor >= 6))
                         cmd.SetConfigurationFlag(ConfigFlag.FLAG_PROTECTION_BYTE_USED, false);
                 }
                 byte[] TXPId = cmd.Select();
@@ -516,7 +516,7 @@ namespace Smart13_56
                     cmd.SetTagType(TagType.TT_SRX);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_IS_DF_IC_TYPE_USED, false);
                     cmd.SetConfigurationFlag(ConfigFlag.FLAG_ISO_14443_B_AFI_USED, false);
-                    if (Mod.FirmwareVersionMajor >= 1 && Mod.FirmwareVersionMinor >= 6)
+                    if (Mod.FirmwareVersionMajor > 1 || (Mod.FirmwareVersionMajor == 1 && Mod.FirmwareVersionMinor >= 6))
                         cmd.SetConfigurationFlag(ConfigFlag.FLAG_PROTECTION_BYTE_USED, false);
                 }
                 byte[] TXPId = cmd.Select();

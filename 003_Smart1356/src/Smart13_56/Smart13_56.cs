@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
+using System.Globalization;
 
 namespace Smart13_56
 {
@@ -139,7 +140,7 @@ namespace Smart13_56
                         break;
                     case Keys.V:
                         // Ctrl+V pastes straight from the clipboard, bypassing the key filter
-                        // above, so pasted text may hold non-hex characters.
+                        // above, so pasted text may hold non-hex characters; OnLeave drops them.
                         base.Paste();
                         break;
                     case Keys.C:
@@ -155,6 +156,8 @@ namespace Smart13_56
         protected override void OnLeave(EventArgs e)
         {
             base.OnLeave(e);
+            // Only the hex digits are kept, so pasted "CA FE" becomes "CAFE".
+            this.Text = new String(Array.FindAll(this.Text.ToCharArray(), Uri.IsHexDigit));
             if (AutoComplete)
             {
                 // Left-pads to MaxLength, so with MaxLength 4, "1F" becomes "001F".
@@ -170,10 +173,11 @@ namespace Smart13_56
                 }
             }
             this.Text = this.Text.ToUpper();
-            // Convert.ToByte reads the whole text as one hex byte, so a value above FF throws
-            // OverflowException; with MaxValue 0x3F, "7A" (122) becomes "3F". Zero MaxValue skips
+            // The whole text is read as one hex number; a value above MaxValue, or an empty text,
+            // becomes MaxValue: with MaxValue 0x3F, "7A" (122) becomes "3F". Zero MaxValue skips
             // the check.
-            if ((MaxValue > 0) && (Convert.ToByte(this.Text, 16) > MaxValue))
+            uint Value;
+            if ((MaxValue > 0) && (!uint.TryParse(this.Text, NumberStyles.AllowHexSpecifier, null, out Value) || (Value > MaxValue)))
                 this.Text = MaxValue.ToString("X2");
         }
 
