@@ -579,22 +579,29 @@ namespace PicoTerm
 						FileStream     FS = new FileStream("export.txt", FileMode.Append, FileAccess.Write);
 						StreamWriter   SW = new StreamWriter(FS, Encoding.Default);
 
-						for (int i=0; i<LineCount; i++)
+						try
 						{
-							// Walks the ring from the oldest stored line to the current one. A
-							// negative index wraps once, which is enough because LineCount never
-							// exceeds Buffer.Length.
-							int p = BufPosPut-LineCount+1+i;
-							if (p<0)
-								p += Buffer.Length;
-							SW.WriteLine(Buffer[p]);
+							for (int i=0; i<LineCount; i++)
+							{
+								// Walks the ring from the oldest stored line to the current one. A
+								// negative index wraps once, which is enough because LineCount never
+								// exceeds Buffer.Length.
+								int p = BufPosPut-LineCount+1+i;
+								if (p<0)
+									p += Buffer.Length;
+								SW.WriteLine(Buffer[p]);
+							}
 						}
-
-						SW.Close();
+						finally
+						{
+							// Closes the file also when a write fails.
+							SW.Close();
+						}
 						break;
 					}
-					catch (Exception)
+					catch (Exception ex)
 					{
+						MessageBox.Show(ex.Message);
 						break;
 					};
 				case 4:
@@ -1006,6 +1013,8 @@ namespace PicoTerm
 		{
 			if (pbTerm.Width <= 0 || pbTerm.Height <= 0)
 				return;
+			if (offScreenBitmap != null)
+				offScreenBitmap.Dispose();
 			offScreenBitmap = new Bitmap(pbTerm.Width, pbTerm.Height);
 			// ScreenHeight is the number of whole 16-pixel rows. It is kept at least 1 so
 			// DrawScreen and the scrollbar stay usable.

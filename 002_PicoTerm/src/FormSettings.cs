@@ -262,7 +262,7 @@ namespace PicoTerm
             // 
             // btOk
             // 
-            this.btOk.DialogResult = DialogResult.Cancel;
+            this.btOk.DialogResult = DialogResult.None;
             this.btOk.Location = new Point(120, 295);
             this.btOk.Name = "btOk";
             this.btOk.Size = new Size(80, 24);
@@ -549,8 +549,12 @@ namespace PicoTerm
             {
                 object o = key.GetValue(value);
                 if (o != null && o.ToString() == Info.Device)
+                {
+                    key.Close();
                     return true;
+                }
             }
+            key.Close();
             return false;
         }
 
