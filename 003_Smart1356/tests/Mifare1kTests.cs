@@ -82,7 +82,7 @@ public class Mifare1kTests : Form1Test
         Click("btDisconnect_Click");
         Assert.Equal("Not connected", Text("lbModule"));
         Assert.Equal("", Text("tbMifare1kUID"));
-        Assert.False(C<Button>("Mifare1kSearchButton").Enabled || C<TreeView>("tvMifare1k").Enabled || C<GroupBox>("groupBox9").Enabled);
+        Assert.False(C<Button>("Mifare1kSearchButton").Enabled || C<TreeView>("tvMifare1k").Enabled || C<GroupBox>("gbMifare1k_KeyHandling").Enabled);
         Assert.True(C<Button>("btConnect").Enabled);
     }
 
@@ -105,13 +105,13 @@ public class Mifare1kTests : Form1Test
         Connect("--card mifare1k:0A0B0C0D");
         Click("Mifare1kSearchButton_Click");
         Assert.Equal("0A0B0C0D", Text("tbMifare1kUID"));
-        Assert.True(C<TreeView>("tvMifare1k").Enabled && C<GroupBox>("groupBox9").Enabled);
-        Assert.False(C<GroupBox>("groupBox13").Enabled);
+        Assert.True(C<TreeView>("tvMifare1k").Enabled && C<GroupBox>("gbMifare1k_KeyHandling").Enabled);
+        Assert.False(C<GroupBox>("gbMifare1k_SelectedBlock").Enabled);
 
         Reconnect("--card iso15693");
         Click("Mifare1kSearchButton_Click");
         Assert.Equal("", Text("tbMifare1kUID"));
-        Assert.False(C<TreeView>("tvMifare1k").Enabled || C<GroupBox>("groupBox9").Enabled);
+        Assert.False(C<TreeView>("tvMifare1k").Enabled || C<GroupBox>("gbMifare1k_KeyHandling").Enabled);
     }
 
     [Fact]
@@ -121,14 +121,14 @@ public class Mifare1kTests : Form1Test
         Click("Mifare1kSearchButton_Click");
         Pick(1, 1);
         Assert.Equal(new string('0', 32), Text("tbMifare1k_RawData"));
-        Assert.Equal("Selected Block (Sector 1 - Block 1)", Text("groupBox13"));
-        Assert.True(C<GroupBox>("groupBox13").Enabled);
+        Assert.Equal("Selected Block (Sector 1 - Block 1)", Text("gbMifare1k_SelectedBlock"));
+        Assert.True(C<GroupBox>("gbMifare1k_SelectedBlock").Enabled);
         Assert.False(C<Button>("Mifare1kCreditButton").Enabled);
         Assert.Equal(new[] { "TX: s", "RX: 3A4B5C6D", "TX: l01AA\r", "RX: L", "TX: r05", "RX: " + new string('0', 32) }, Log().Skip(Log().Length - 6));
 
         Pick(2);
-        Assert.Equal("Key Handling (Sector 2)", Text("groupBox9"));
-        Assert.False(C<GroupBox>("groupBox13").Enabled);
+        Assert.Equal("Key Handling (Sector 2)", Text("gbMifare1k_KeyHandling"));
+        Assert.False(C<GroupBox>("gbMifare1k_SelectedBlock").Enabled);
         Assert.Equal("", Text("tbMifare1k_RawData"));
     }
 
@@ -148,7 +148,7 @@ public class Mifare1kTests : Form1Test
             Pick(0, 1);
             Assert.Equal(new[] { "Authentication failed!", "Wrong card!", "Card not found!" }, dialogs.Texts);
         }
-        Assert.False(C<GroupBox>("groupBox13").Enabled);
+        Assert.False(C<GroupBox>("gbMifare1k_SelectedBlock").Enabled);
     }
 
     [Fact]
@@ -170,14 +170,14 @@ public class Mifare1kTests : Form1Test
         Assert.Equal(new string('0', 32), Text("tbMifare1k_RawData"));
 
         C<CheckBox>("cbMifare1k_UseOneSetting").Checked = true;
-        Assert.Equal("Key Handling (Card)", Text("groupBox9"));
+        Assert.Equal("Key Handling (Card)", Text("gbMifare1k_KeyHandling"));
         C<RadioButton>("rbMifare1k_EEPROMKey").Checked = true;
         C<TextBox>("tbMifare1k_EEPROMKey").Text = "1F";
         Click("Mifare1kApplyButton_Click");
         Form1.MifareClassic card = form.Get<Form1.MifareClassic>("mifare1k");
         Assert.All(card.Sectors.Take(16), s => Assert.True(s.UseEEPROMKey && s.EEPROM_Key_Addr == 0x1F && !s.UseTransportKeyAABB));
         C<CheckBox>("cbMifare1k_UseOneSetting").Checked = false;
-        Assert.Equal("Key Handling (Sector 2)", Text("groupBox9"));
+        Assert.Equal("Key Handling (Sector 2)", Text("gbMifare1k_KeyHandling"));
     }
 
     [Fact]

@@ -36,13 +36,13 @@ namespace Smart13_56
             this.btConnect = new System.Windows.Forms.Button();
             this.btDisconnect = new System.Windows.Forms.Button();
             this.lbModule = new System.Windows.Forms.Label();
-            this.tabControl1 = new System.Windows.Forms.TabControl();
+            this.tcTags = new System.Windows.Forms.TabControl();
             this.tabPageMifare1k = new System.Windows.Forms.TabPage();
             this.Mifare1kSearchButton = new System.Windows.Forms.Button();
             this.lbMifare1kUID = new System.Windows.Forms.Label();
             this.tbMifare1kUID = new System.Windows.Forms.TextBox();
             this.tvMifare1k = new System.Windows.Forms.TreeView();
-            this.groupBox9 = new System.Windows.Forms.GroupBox();
+            this.gbMifare1k_KeyHandling = new System.Windows.Forms.GroupBox();
             this.rbMifare1k_TransKeyAABB = new System.Windows.Forms.RadioButton();
             this.rbMifare1k_TransKeyFF = new System.Windows.Forms.RadioButton();
             this.rbMifare1k_EEPROMKey = new System.Windows.Forms.RadioButton();
@@ -54,7 +54,7 @@ namespace Smart13_56
             this.rbMifare1k_TypeB = new System.Windows.Forms.RadioButton();
             this.cbMifare1k_UseOneSetting = new System.Windows.Forms.CheckBox();
             this.Mifare1kApplyButton = new System.Windows.Forms.Button();
-            this.groupBox13 = new System.Windows.Forms.GroupBox();
+            this.gbMifare1k_SelectedBlock = new System.Windows.Forms.GroupBox();
             this.lbMifare1k_RawData = new System.Windows.Forms.Label();
             this.tbMifare1k_RawData = new Smart13_56.MyHexBox(64, 20, 32, 0, 0);
             this.Mifare1kWriteDataButton = new System.Windows.Forms.Button();
@@ -69,11 +69,11 @@ namespace Smart13_56
             this.Mifare1kDebitButton = new System.Windows.Forms.Button();
             this.lbLog = new System.Windows.Forms.ListBox();
             this.gbReader.SuspendLayout();
-            this.tabControl1.SuspendLayout();
+            this.tcTags.SuspendLayout();
             this.tabPageMifare1k.SuspendLayout();
-            this.groupBox9.SuspendLayout();
+            this.gbMifare1k_KeyHandling.SuspendLayout();
             this.pnMifare1k_KeyType.SuspendLayout();
-            this.groupBox13.SuspendLayout();
+            this.gbMifare1k_SelectedBlock.SuspendLayout();
             this.SuspendLayout();
             // 
             // gbReader
@@ -157,14 +157,14 @@ namespace Smart13_56
             this.lbModule.Size = new System.Drawing.Size(200, 16);
             this.lbModule.Text = "Not connected";
             // 
-            // tabControl1
+            // tcTags
             // 
-            this.tabControl1.Controls.Add(this.tabPageMifare1k);
-            this.tabControl1.Location = new System.Drawing.Point(8, 66);
-            this.tabControl1.Name = "tabControl1";
-            this.tabControl1.Size = new System.Drawing.Size(744, 380);
-            this.tabControl1.TabIndex = 1;
-            this.tabControl1.SelectedIndex = 0;
+            this.tcTags.Controls.Add(this.tabPageMifare1k);
+            this.tcTags.Location = new System.Drawing.Point(8, 66);
+            this.tcTags.Name = "tcTags";
+            this.tcTags.Size = new System.Drawing.Size(744, 380);
+            this.tcTags.TabIndex = 1;
+            this.tcTags.SelectedIndex = 0;
             // 
             // tabPageMifare1k
             // 
@@ -172,8 +172,8 @@ namespace Smart13_56
             this.tabPageMifare1k.Controls.Add(this.lbMifare1kUID);
             this.tabPageMifare1k.Controls.Add(this.tbMifare1kUID);
             this.tabPageMifare1k.Controls.Add(this.tvMifare1k);
-            this.tabPageMifare1k.Controls.Add(this.groupBox9);
-            this.tabPageMifare1k.Controls.Add(this.groupBox13);
+            this.tabPageMifare1k.Controls.Add(this.gbMifare1k_KeyHandling);
+            this.tabPageMifare1k.Controls.Add(this.gbMifare1k_SelectedBlock);
             this.tabPageMifare1k.Location = new System.Drawing.Point(4, 22);
             this.tabPageMifare1k.Name = "tabPageMifare1k";
             this.tabPageMifare1k.Size = new System.Drawing.Size(736, 354);
@@ -218,23 +218,23 @@ namespace Smart13_56
             this.tvMifare1k.NodeMouseClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.tvMifare1k_NodeMouseClick);
             this.tvMifare1k.KeyUp += new System.Windows.Forms.KeyEventHandler(this.tvMifare1k_KeyUp);
             // 
-            // groupBox9
+            // gbMifare1k_KeyHandling
             // 
-            this.groupBox9.Controls.Add(this.rbMifare1k_TransKeyAABB);
-            this.groupBox9.Controls.Add(this.rbMifare1k_TransKeyFF);
-            this.groupBox9.Controls.Add(this.rbMifare1k_EEPROMKey);
-            this.groupBox9.Controls.Add(this.tbMifare1k_EEPROMKey);
-            this.groupBox9.Controls.Add(this.rbMifare1k_ManualKey);
-            this.groupBox9.Controls.Add(this.tbMifare1k_EnterKey);
-            this.groupBox9.Controls.Add(this.pnMifare1k_KeyType);
-            this.groupBox9.Controls.Add(this.cbMifare1k_UseOneSetting);
-            this.groupBox9.Controls.Add(this.Mifare1kApplyButton);
-            this.groupBox9.Location = new System.Drawing.Point(216, 40);
-            this.groupBox9.Name = "groupBox9";
-            this.groupBox9.Size = new System.Drawing.Size(512, 140);
-            this.groupBox9.TabIndex = 3;
-            this.groupBox9.Text = "Key Handling";
-            this.groupBox9.TabStop = false;
+            this.gbMifare1k_KeyHandling.Controls.Add(this.rbMifare1k_TransKeyAABB);
+            this.gbMifare1k_KeyHandling.Controls.Add(this.rbMifare1k_TransKeyFF);
+            this.gbMifare1k_KeyHandling.Controls.Add(this.rbMifare1k_EEPROMKey);
+            this.gbMifare1k_KeyHandling.Controls.Add(this.tbMifare1k_EEPROMKey);
+            this.gbMifare1k_KeyHandling.Controls.Add(this.rbMifare1k_ManualKey);
+            this.gbMifare1k_KeyHandling.Controls.Add(this.tbMifare1k_EnterKey);
+            this.gbMifare1k_KeyHandling.Controls.Add(this.pnMifare1k_KeyType);
+            this.gbMifare1k_KeyHandling.Controls.Add(this.cbMifare1k_UseOneSetting);
+            this.gbMifare1k_KeyHandling.Controls.Add(this.Mifare1kApplyButton);
+            this.gbMifare1k_KeyHandling.Location = new System.Drawing.Point(216, 40);
+            this.gbMifare1k_KeyHandling.Name = "gbMifare1k_KeyHandling";
+            this.gbMifare1k_KeyHandling.Size = new System.Drawing.Size(512, 140);
+            this.gbMifare1k_KeyHandling.TabIndex = 3;
+            this.gbMifare1k_KeyHandling.Text = "Key Handling";
+            this.gbMifare1k_KeyHandling.TabStop = false;
             // 
             // rbMifare1k_TransKeyAABB
             // 
@@ -329,26 +329,26 @@ namespace Smart13_56
             this.Mifare1kApplyButton.UseVisualStyleBackColor = true;
             this.Mifare1kApplyButton.Click += new System.EventHandler(this.Mifare1kApplyButton_Click);
             // 
-            // groupBox13
+            // gbMifare1k_SelectedBlock
             // 
-            this.groupBox13.Controls.Add(this.lbMifare1k_RawData);
-            this.groupBox13.Controls.Add(this.tbMifare1k_RawData);
-            this.groupBox13.Controls.Add(this.Mifare1kWriteDataButton);
-            this.groupBox13.Controls.Add(this.lbMifare1k_ValueData);
-            this.groupBox13.Controls.Add(this.tbMifare1k_ValueData);
-            this.groupBox13.Controls.Add(this.Mifare1kWriteValueButton);
-            this.groupBox13.Controls.Add(this.lbMifare1k_Credit);
-            this.groupBox13.Controls.Add(this.tbMifare1k_Credit);
-            this.groupBox13.Controls.Add(this.Mifare1kCreditButton);
-            this.groupBox13.Controls.Add(this.lbMifare1k_Debit);
-            this.groupBox13.Controls.Add(this.tbMifare1k_Debit);
-            this.groupBox13.Controls.Add(this.Mifare1kDebitButton);
-            this.groupBox13.Location = new System.Drawing.Point(216, 188);
-            this.groupBox13.Name = "groupBox13";
-            this.groupBox13.Size = new System.Drawing.Size(512, 156);
-            this.groupBox13.TabIndex = 4;
-            this.groupBox13.Text = "Selected Block";
-            this.groupBox13.TabStop = false;
+            this.gbMifare1k_SelectedBlock.Controls.Add(this.lbMifare1k_RawData);
+            this.gbMifare1k_SelectedBlock.Controls.Add(this.tbMifare1k_RawData);
+            this.gbMifare1k_SelectedBlock.Controls.Add(this.Mifare1kWriteDataButton);
+            this.gbMifare1k_SelectedBlock.Controls.Add(this.lbMifare1k_ValueData);
+            this.gbMifare1k_SelectedBlock.Controls.Add(this.tbMifare1k_ValueData);
+            this.gbMifare1k_SelectedBlock.Controls.Add(this.Mifare1kWriteValueButton);
+            this.gbMifare1k_SelectedBlock.Controls.Add(this.lbMifare1k_Credit);
+            this.gbMifare1k_SelectedBlock.Controls.Add(this.tbMifare1k_Credit);
+            this.gbMifare1k_SelectedBlock.Controls.Add(this.Mifare1kCreditButton);
+            this.gbMifare1k_SelectedBlock.Controls.Add(this.lbMifare1k_Debit);
+            this.gbMifare1k_SelectedBlock.Controls.Add(this.tbMifare1k_Debit);
+            this.gbMifare1k_SelectedBlock.Controls.Add(this.Mifare1kDebitButton);
+            this.gbMifare1k_SelectedBlock.Location = new System.Drawing.Point(216, 188);
+            this.gbMifare1k_SelectedBlock.Name = "gbMifare1k_SelectedBlock";
+            this.gbMifare1k_SelectedBlock.Size = new System.Drawing.Size(512, 156);
+            this.gbMifare1k_SelectedBlock.TabIndex = 4;
+            this.gbMifare1k_SelectedBlock.Text = "Selected Block";
+            this.gbMifare1k_SelectedBlock.TabStop = false;
             // 
             // lbMifare1k_RawData
             // 
@@ -453,7 +453,7 @@ namespace Smart13_56
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(760, 594);
             this.Controls.Add(this.lbLog);
-            this.Controls.Add(this.tabControl1);
+            this.Controls.Add(this.tcTags);
             this.Controls.Add(this.gbReader);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
@@ -462,15 +462,15 @@ namespace Smart13_56
             this.Text = "Smart13_56";
             this.gbReader.ResumeLayout(false);
             this.gbReader.PerformLayout();
-            this.tabControl1.ResumeLayout(false);
+            this.tcTags.ResumeLayout(false);
             this.tabPageMifare1k.ResumeLayout(false);
             this.tabPageMifare1k.PerformLayout();
-            this.groupBox9.ResumeLayout(false);
-            this.groupBox9.PerformLayout();
+            this.gbMifare1k_KeyHandling.ResumeLayout(false);
+            this.gbMifare1k_KeyHandling.PerformLayout();
             this.pnMifare1k_KeyType.ResumeLayout(false);
             this.pnMifare1k_KeyType.PerformLayout();
-            this.groupBox13.ResumeLayout(false);
-            this.groupBox13.PerformLayout();
+            this.gbMifare1k_SelectedBlock.ResumeLayout(false);
+            this.gbMifare1k_SelectedBlock.PerformLayout();
             this.ResumeLayout(false);
 
         }
@@ -485,13 +485,13 @@ namespace Smart13_56
         private System.Windows.Forms.Button btConnect;
         private System.Windows.Forms.Button btDisconnect;
         private System.Windows.Forms.Label lbModule;
-        private System.Windows.Forms.TabControl tabControl1;
+        private System.Windows.Forms.TabControl tcTags;
         private System.Windows.Forms.TabPage tabPageMifare1k;
         private System.Windows.Forms.Button Mifare1kSearchButton;
         private System.Windows.Forms.Label lbMifare1kUID;
         private System.Windows.Forms.TextBox tbMifare1kUID;
         private System.Windows.Forms.TreeView tvMifare1k;
-        private System.Windows.Forms.GroupBox groupBox9;
+        private System.Windows.Forms.GroupBox gbMifare1k_KeyHandling;
         private System.Windows.Forms.RadioButton rbMifare1k_TransKeyAABB;
         private System.Windows.Forms.RadioButton rbMifare1k_TransKeyFF;
         private System.Windows.Forms.RadioButton rbMifare1k_EEPROMKey;
@@ -503,7 +503,7 @@ namespace Smart13_56
         private System.Windows.Forms.RadioButton rbMifare1k_TypeB;
         private System.Windows.Forms.CheckBox cbMifare1k_UseOneSetting;
         private System.Windows.Forms.Button Mifare1kApplyButton;
-        private System.Windows.Forms.GroupBox groupBox13;
+        private System.Windows.Forms.GroupBox gbMifare1k_SelectedBlock;
         private System.Windows.Forms.Label lbMifare1k_RawData;
         private Smart13_56.MyHexBox tbMifare1k_RawData;
         private System.Windows.Forms.Button Mifare1kWriteDataButton;

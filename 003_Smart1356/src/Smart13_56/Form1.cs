@@ -618,7 +618,7 @@ namespace Smart13_56
             // a found card enables the tree and its key handling
             SASHandlerMifare1k = new SearchAndSelectTXP(Mifare1kSearchButton, tbMifare1kUID, 2);
             SASHandlerMifare1k.AddControl(tvMifare1k);
-            SASHandlerMifare1k.AddControl(groupBox9);
+            SASHandlerMifare1k.AddControl(gbMifare1k_KeyHandling);
             InitTagTabs();
             Disconnect();
         }
@@ -667,8 +667,8 @@ namespace Smart13_56
             Mifare1kSearchButton.Enabled = false;
             SASHandlerMifare1k.ResetControls();
             tbMifare1k_RawData.Text = "";
-            groupBox13.Text = "Selected Block";
-            groupBox13.Enabled = false;
+            gbMifare1k_SelectedBlock.Text = "Selected Block";
+            gbMifare1k_SelectedBlock.Enabled = false;
             foreach (TabPage tab in TagTabs)
                 tab.Enabled = false;
             SASHandlerUltraLight.ResetControls();
@@ -761,7 +761,7 @@ namespace Smart13_56
                 TypeLabel.Location = new Point(304, 12);
                 tab.Controls.Add(TypeLabel);
             }
-            tabControl1.TabPages.Add(tab);
+            tcTags.TabPages.Add(tab);
 
             SAS = new SearchAndSelectTXP(SearchButton, UIDBox, 3);
             SAS.AddControl(Chooser);
@@ -936,8 +936,8 @@ namespace Smart13_56
             try
             {
                 mifare1k.SearchButtonHandler(tbMifare1kUID, SASHandlerMifare1k, mod);
-                groupBox13.Enabled = false;
-                groupBox13.Text = "Selected Block";
+                gbMifare1k_SelectedBlock.Enabled = false;
+                gbMifare1k_SelectedBlock.Text = "Selected Block";
             }
             catch (ApplicationException ex)
             {
@@ -1045,12 +1045,12 @@ namespace Smart13_56
                     tbMifare1k_EEPROMKey.Text = mifare1k.Sectors[mifare1k.SelectedSector].EEPROM_Key_Addr.ToString("X2");
                     tbMifare1k_EnterKey.Text = ByteArrToHexStr(mifare1k.Sectors[mifare1k.SelectedSector].Key);
                 
-                    groupBox9.Text = "Key Handling (Sector " + mifare1k.SelectedSector.ToString() + ")";
+                    gbMifare1k_KeyHandling.Text = "Key Handling (Sector " + mifare1k.SelectedSector.ToString() + ")";
                     if (BlockNodeCheck)
                     {
-                        groupBox13.Text = "Selected Block (" + tvMifare1k.Nodes[0].Nodes[mifare1k.SelectedSector].Text + " - " +
+                        gbMifare1k_SelectedBlock.Text = "Selected Block (" + tvMifare1k.Nodes[0].Nodes[mifare1k.SelectedSector].Text + " - " +
                             tvMifare1k.Nodes[0].Nodes[mifare1k.SelectedSector].Nodes[mifare1k.Sectors[mifare1k.SelectedSector].SelectedBlock].Text + ")";
-                        groupBox13.Enabled = true;
+                        gbMifare1k_SelectedBlock.Enabled = true;
                         // automatically search and select the card, log in and read the block
                         byte[] Id = mifare1k.SelectTXP(mod);
                         // Comparing against the UID box keeps a different card now on the reader
@@ -1072,8 +1072,8 @@ namespace Smart13_56
                 }
 
                 tbMifare1k_RawData.Text = "";
-                groupBox13.Text = "Selected Block";
-                groupBox13.Enabled = false;
+                gbMifare1k_SelectedBlock.Text = "Selected Block";
+                gbMifare1k_SelectedBlock.Enabled = false;
             }
             catch (ApplicationException ex)
             {
@@ -1129,9 +1129,9 @@ namespace Smart13_56
         private void cbMifare1k_UseOneSetting_CheckedChanged(object sender, EventArgs e)
         {
             if (cbMifare1k_UseOneSetting.Checked)
-                groupBox9.Text = "Key Handling (Card)";
+                gbMifare1k_KeyHandling.Text = "Key Handling (Card)";
             else
-                groupBox9.Text = "Key Handling (Sector " + mifare1k.SelectedSector.ToString() + ")";
+                gbMifare1k_KeyHandling.Text = "Key Handling (Sector " + mifare1k.SelectedSector.ToString() + ")";
         }
 
         private void Mifare1kWriteValueButton_Click(object sender, EventArgs e)
