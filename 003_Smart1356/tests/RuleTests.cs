@@ -220,9 +220,9 @@ public class RuleTests : IDisposable
         cmd = Reader("--card iso15693");
         cmd.Select();
         iso = new Form1.ISO15693(cmd);
-        iso.SelectedPage = 27;
+        iso.SelectedBlock = 27;
         Assert.Equal(4, iso.ReadData().Length);
-        iso.SelectedPage = 28;
+        iso.SelectedBlock = 28;
         Assert.Null(iso.ReadData());
     }
 }

@@ -401,7 +401,7 @@ namespace Smart13_56
         {
             TXPType_t TXPType = TXPType_t.TXP_ISO15693;
             public int BlockCnt = 0;
-            public int SelectedPage = 0;
+            public int SelectedBlock = 0;
 
             public ISO15693(CommandSet Cmd) { cmd = Cmd; }
 
@@ -467,7 +467,7 @@ namespace Smart13_56
 
             public override byte[] ReadData()
             {
-                byte[] Data = cmd.ReadDataBlock(SelectedPage);
+                byte[] Data = cmd.ReadDataBlock(SelectedBlock);
                 // Only a 4-byte reply counts as a block; any other length is treated like a failed
                 // read.
                 if (Data != null && Data.GetLength(0) == 4)
@@ -477,7 +477,7 @@ namespace Smart13_56
 
             public override bool WriteData(byte[] Data)
             {
-                return (cmd.WriteDataBlock(SelectedPage, Data));
+                return (cmd.WriteDataBlock(SelectedBlock, Data));
             }
 
             public string GetTXPTypeString()
@@ -888,7 +888,7 @@ namespace Smart13_56
         {
             if (cbISO15693Block.SelectedIndex < 0)
                 return;
-            iso15693.SelectedPage = cbISO15693Block.SelectedIndex;
+            iso15693.SelectedBlock = cbISO15693Block.SelectedIndex;
             ReadTagData(iso15693, tbISO15693Data, "block");
         }
 
