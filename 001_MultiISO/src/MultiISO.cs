@@ -178,11 +178,9 @@ namespace MultiISO
 					this.LogBox.Items.Clear();
 
 			dt = DateTime.Now;
-			{
-				LogBox.Items.Add(dt.ToLongTimeString() + "." + dt.Millisecond.ToString("D3") + " " + str);
-				// The newest line is selected so the ListBox scrolls to it.
-				LogBox.SelectedIndex = LogBox.Items.Count - 1;
-			}
+			LogBox.Items.Add(dt.ToLongTimeString() + "." + dt.Millisecond.ToString("D3") + " " + str);
+			// The newest line is selected so the ListBox scrolls to it.
+			LogBox.SelectedIndex = LogBox.Items.Count - 1;
 		}
 
 		private ListBox LogBox;
@@ -583,7 +581,7 @@ namespace MultiISO
 				// Bits 4–5 of address 19 hold the multiplier. For example, 0x2A >> 4 = 0x02, and
 				// 0x02 & 3 gives 2, so the range is 0–3.
 				b = (byte)(b >> 4);
-				PCM.ResetRecoveryTimeMultiplier = (int)(b & 0x03);
+				PCM.ResetRecoveryTimeMultiplier = b & 0x03;
 	
 				b = this.ReadEEPROM(27, rt);
 				if ((b & 0x40) > 0)	
