@@ -63,8 +63,7 @@ namespace Smart13_56
             /// </summary>
             public string GetValue()
             {
-                string Ret = Data.Substring(6, 2) + Data.Substring(4, 2) + Data.Substring(2, 2) + Data.Substring(0, 2);
-                return Ret;
+                return Data.Substring(6, 2) + Data.Substring(4, 2) + Data.Substring(2, 2) + Data.Substring(0, 2);
             }
         }
 
@@ -547,7 +546,7 @@ namespace Smart13_56
                                 TXPType = TXPType_t.TXP_SRI4K;
                                 BlockCnt = 128;
                                 break;
-                            case 0x003:
+                            case 0x0003:
                                 TXPType = TXPType_t.TXP_SRIX4K;
                                 BlockCnt = 128;
                                 break;
@@ -1106,7 +1105,7 @@ namespace Smart13_56
             // otherwise only the selected sector changes.
             if (cbMifare1k_UseOneSetting.Checked)
             {
-                for (int i = 0; i < 16; i++)
+                for (int i = 0; i < mifare1k.SectorCount; i++)
                 {
                     mifare1k.Sectors[i].UseTransportKeyAABB = rbMifare1k_TransKeyAABB.Checked;
                     mifare1k.Sectors[i].UseTransportKeyFF = rbMifare1k_TransKeyFF.Checked;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Smart13_56;
 
 namespace Smart13_56
 {
